@@ -1,0 +1,150 @@
+using Microsoft.Office.Interop.Excel;
+using System;
+using System.Data;
+using System.Data.OleDb;
+using System.Linq;
+using System.Text;
+using _Excel = Microsoft.Office.Interop.Excel;
+
+namespace TableLib
+{
+    /// <summary>
+    /// Same approach as the old-format handler, using the Excel 12.0 Xml provider settings for
+    /// new-format workbooks.
+    /// </summary>
+    public class NewXlsxHandler : ITableHandler
+    {
+        private Sheet[] sheets;
+
+
+        public Sheet[] Sheets { get { return sheets; } }
+
+        public void Map(string path)
+        {
+            // HDR=No keeps the first row as data, and IMEX=1 has mixed-type columns read as text.
+            string connectionString = $@"Provider=Microsoft.ACE.OLEDB.12.0;Data Source={path};Extended Properties=""Excel 12.0 Xml;HDR=No;IMEX=1""";
+            using (OleDbConnection connection = new OleDbConnection(connectionString))
+            {
+                connection.Open();
+                DataTable schemaTable = connection.GetOleDbSchemaTable(OleDbSchemaGuid.Tables, null);
+                if (schemaTable != null)
+                {
+                    int sheetNum = schemaTable.Rows.Count;
+                    sheets = new Sheet[sheetNum];
+                    for (int i = 0; i < sheetNum; i++)
+                    {
+                        using (OleDbCommand command = new OleDbCommand())
+                        {
+                            string tableName = schemaTable.Rows[i]["TABLE_NAME"].ToString();
+                            // Keeps names with no '$', names ending in '$', and quoted names
+                            // ending in "$'" such as "'My Sheet$'". Other '$' names are ranges and
+                            // are skipped.
+                            if (tableName.IndexOf('$') != -1 && tableName.IndexOf('$') != tableName.Length - 1 && tableName.IndexOf("$'") != tableName.Length - 2)
+                            {
+                                continue;//не берём ислючения
+                            }
+                            command.CommandText = $@"SELECT COUNT(*) FROM [{tableName}]";
+                            command.Connection = connection;
+                            // Rows are counted first so the grid is allocated once.
+                            int height = (int)command.ExecuteScalar();
+                            command.CommandText = $@"SELECT *" + $@"FROM [{tableName}]";
+
+                            using (OleDbDataReader reader = command.ExecuteReader())
+                            {
+                                sheets[i] = new Sheet(height, reader.FieldCount);
+                                sheets[i].InitTable();
+                                sheets[i].Sheetname = tableName;
+                                for (int h = 0; h < sheets[i].Height; h++)
+                                {
+                                    reader.Read();
+                                    for (int w = 0; w < sheets[i].Width; w++)
+                                    {
+                                        // Tries string first, then double. A cell that is neither
+                                        // ends this row's scan.
+                                        try
+                                        {
+                                            sheets[i][h, w] = reader.GetString(w);
+                                        }
+                                        catch (InvalidCastException)
+                                        {
+                                            try
+                                            {
+                                                sheets[i][h, w] = reader.GetDouble(w).ToString();
+                                            }
+                                            catch (InvalidCastException)
+                                            {
+                                                // The first failing cell trims Width to w, and later
+                                                // failures trim Height to h. For example, 4 columns
+                                                // failing at column 2 gives Width 2. The setters
+                                                // ignore 0.
+                                                if (sheets[i].Width != reader.FieldCount) sheets[i].Height = h;
+                                                else sheets[i].Width = w;
+                                                break;
+                                            }
+                                        }
+                                    }
+                                }
+                            }
+                        }
+                    }
+                    // Removes the null slots left by skipped names.
+                    this.sheets = this.sheets.Where(q => q != null).ToArray();
+                }
+            }
+        }
+
+        public void WriteTable(Sheet sheet, string path)
+        {
+            // HDR=Yes makes row 0 the header, so data rows start at 1.
+            string connectionString = $@"Provider=Microsoft.ACE.OLEDB.12.0;Data Source={path};Mode=ReadWrite;Extended Properties=""Excel 12.0 xml;HDR=Yes;""";
+            using (OleDbConnection connection = new OleDbConnection(connectionString))
+            {
+                connection.Open();
+                string drawer = "";
+                for (int i = 0; i < sheet.Width; i++)
+                {
+                    // Empty headers are named "null" plus the index only in the SQL; the sheet is
+                    // not changed. The type is FLOAT if row 1 parses as a double.
+                    drawer += $@", [{sheet[0, i] ?? ("null" + i)}] " + (sheet.Height > 1 && Double.TryParse(sheet[1, i], out double m) ? "FLOAT" : "STRING");
+                }
+                drawer = $@"({drawer.Substring(1)})";
+                int errorCode = 0;
+                OleDbCommand command;
+                string initialSheetname = sheet.Sheetname;
+                // Any OleDbException retries with suffix _1, _2 and so on, renaming the sheet. The
+                // loop stops only on success.
+                do
+                {
+                    try
+                    {
+                        command = new OleDbCommand($@"CREATE TABLE [{sheet.Sheetname.Replace("$", "")}] " + drawer, connection);
+                        command.ExecuteNonQuery();
+                        errorCode = 0;
+                    }
+                    catch (OleDbException)
+                    {
+                        errorCode++;
+                        sheet.Sheetname = initialSheetname + '_' + errorCode;
+                    }
+                } while (errorCode != 0);
+                // The column list without types is reused for INSERT.
+                drawer = drawer.Replace("STRING", "").Replace("FLOAT", "");
+                for (int i = 1; i < sheet.Height; i++)
+                {
+                    string values = "";
+                    command = new OleDbCommand("", connection);
+                    for (int k = 0; k < sheet.Width; k++)
+                    {
+                        values += ", ?";
+                        // Parameters bind by position, not name. Null cells become empty strings.
+                        command.Parameters.AddWithValue("p" + k, sheet[i, k] ?? "");
+                    }
+                    values = $@"({values.Substring(1)})";
+                    command.CommandText = $@"INSERT INTO [{sheet.Sheetname.Replace("$", "")}] " + drawer + " Values " + values;
+                    command.ExecuteNonQuery();
+                }
+
+            }
+        }
+    }
+}
