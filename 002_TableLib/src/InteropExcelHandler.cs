@@ -17,19 +17,18 @@ namespace TableLib
         public void Map(string path)
         {
             _Excel.Application excel = new _Excel.Application();
-            Workbook workbook;
+            Workbook workbook = null;
             try
             {
-                workbook = excel.Workbooks.Open(path);
-            }
-            catch (COMException)
-            {
-                excel.Quit();
-                // FileReader compares this exact text.
-                throw new COMException("Файл не является таблицей Excel");
-            }
-            try
-            {
+                try
+                {
+                    workbook = excel.Workbooks.Open(path);
+                }
+                catch (COMException)
+                {
+                    // FileReader compares this exact text.
+                    throw new COMException("Файл не является таблицей Excel");
+                }
                 sheets = new Sheet[workbook.Worksheets.Count];
                 for (int i = 0; i < sheets.Length; i++)
                 {
@@ -49,7 +48,7 @@ namespace TableLib
             }
             finally
             {
-                workbook.Close(false);
+                workbook?.Close(false);
                 excel.Quit();
             }
         }

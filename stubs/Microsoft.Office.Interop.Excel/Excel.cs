@@ -124,7 +124,7 @@ namespace Microsoft.Office.Interop.Excel
             int number = book.NumberOfSheets + 1;
             while (book.GetSheet("Sheet" + number) != null) number++;
             ISheet sheet = book.CreateSheet("Sheet" + number);
-            if (After != null) book.SetSheetOrder(sheet.SheetName, book.GetSheetIndex(((Worksheet)After).Sheet.SheetName) + 1);
+            if (After != null) book.SetSheetOrder(sheet.SheetName, book.GetSheetIndex(((Worksheet)After).Sheet) + 1);
             return new Worksheet(sheet);
         }
     }
