@@ -33,6 +33,8 @@ namespace Tests
             Assert.Equal(5, results[0].Index);
             Assert.True(results[0].Max);
             Assert.Equal(3.001, results[0].G, 3);
+            // The usual Grubbs table's critical value for 11 values at 0.05, double-sided.
+            Assert.Equal(2.355, results[0].Critical, 3);
             Assert.False(results[1].Found);
             Assert.True(results[1].Normal);
         }

@@ -65,9 +65,10 @@ namespace StatLib
             double Gmax = (max - mean) / denominator;
             double Gmin = (mean - min) / denominator;
 
-            // Turns the significance level into a tail probability and splits it across both tails
-            // and all n observations; alpha 0.05, double-sided, n 10 gives 0.95 / 2 / 10 = 0.0475.
-            alpha = 1 - alpha;
+            // Splits the significance level across both tails and all n observations, doubled for
+            // InverseTDistribution, which takes a two-tailed probability; alpha 0.05, double-sided,
+            // n 10 gives 0.1 / 2 / 10 = 0.005, the t value with 0.0025 in the upper tail.
+            alpha *= 2;
             if (direction == Direction.DoubleSided) alpha /= 2;
             alpha /= input.Count;
             double t1 = get_T(Tuple.Create(alpha, input.Count - 2));
@@ -144,9 +145,9 @@ namespace StatLib
                     // List.Remove deletes only one occurrence, so equal values are tested again on
                     // later passes.
                     array.Remove(test.Value);
-                    // Zeroing the reported slot makes later IndexOf calls skip it for repeated
-                    // values.
-                    original[test.Index] = 0;
+                    // Marking the reported slot with NaN makes later IndexOf calls skip it for
+                    // repeated values.
+                    original[test.Index] = double.NaN;
                 }
             }
             while (!single && test.Found);

@@ -59,8 +59,8 @@ namespace TableLib
                                     reader.Read();
                                     for (int w = 0; w < sheets[i].Width; w++)
                                     {
-                                        // Tries string first, then double. A cell that is neither
-                                        // ends this row's scan.
+                                        // Tries string first, then double. Any other value, such as
+                                        // a date, is kept as text, and an empty cell stays null.
                                         try
                                         {
                                             sheets[i][h, w] = reader.GetString(w);
@@ -73,13 +73,7 @@ namespace TableLib
                                             }
                                             catch (InvalidCastException)
                                             {
-                                                // The first failing cell trims Width to w, and later
-                                                // failures trim Height to h. For example, 4 columns
-                                                // failing at column 2 gives Width 2. The setters
-                                                // ignore 0.
-                                                if (sheets[i].Width != reader.FieldCount) sheets[i].Height = h;
-                                                else sheets[i].Width = w;
-                                                break;
+                                                if (!reader.IsDBNull(w)) sheets[i][h, w] = reader.GetValue(w).ToString();
                                             }
                                         }
                                     }
@@ -104,15 +98,15 @@ namespace TableLib
                 for (int i = 0; i < sheet.Width; i++)
                 {
                     // Empty headers are named "null" plus the index only in the SQL; the sheet is
-                    // not changed. The type is FLOAT if row 1 parses as a double.
-                    drawer += $@", [{sheet[0, i] ?? ("null" + i)}] " + (sheet.Height > 1 && Double.TryParse(sheet[1, i], out double m) ? "FLOAT" : "STRING");
+                    // not changed. The type is FLOAT if every data row parses as a double.
+                    drawer += $@", [{sheet[0, i] ?? ("null" + i)}] " + (sheet.Height > 1 && Enumerable.Range(1, sheet.Height - 1).All(h => Double.TryParse(sheet[h, i], out double m)) ? "FLOAT" : "STRING");
                 }
                 drawer = $@"({drawer.Substring(1)})";
                 int errorCode = 0;
                 OleDbCommand command;
                 string initialSheetname = sheet.Sheetname;
-                // Any OleDbException retries with suffix _1, _2 and so on, renaming the sheet. The
-                // loop stops only on success.
+                // A taken name (error 3010, table already exists) retries with suffix _1, _2 and so
+                // on, renaming the sheet. Any other failure is thrown.
                 do
                 {
                     try
@@ -121,14 +115,14 @@ namespace TableLib
                         command.ExecuteNonQuery();
                         errorCode = 0;
                     }
-                    catch (OleDbException)
+                    catch (OleDbException e) when (e.Errors.Count > 0 && e.Errors[0].SQLState == "3010")
                     {
                         errorCode++;
                         sheet.Sheetname = initialSheetname + '_' + errorCode;
                     }
                 } while (errorCode != 0);
                 // The column list without types is reused for INSERT.
-                drawer = drawer.Replace("STRING", "").Replace("FLOAT", "");
+                drawer = drawer.Replace("] STRING", "]").Replace("] FLOAT", "]");
                 for (int i = 1; i < sheet.Height; i++)
                 {
                     string values = "";

@@ -41,9 +41,9 @@ namespace TableLib
                         {
                             
                             string tableName = schemaTable.Rows[i]["TABLE_NAME"].ToString();
-                            // Keeps only names whose first '$' is the last character, such as
-                            // "Sheet1$". Range names like "Sheet1$A1:B2" are skipped.
-                            if(tableName.IndexOf('$') != tableName.Length - 1)
+                            // Keeps only names whose first '$' ends them, such as "Sheet1$" or the
+                            // quoted "'My Sheet$'". Range names like "Sheet1$A1:B2" are skipped.
+                            if(tableName.IndexOf('$') != tableName.Length - 1 && tableName.IndexOf("$'") != tableName.Length - 2)
                             {
                                 continue;//не берём ислючения
                             }
@@ -65,8 +65,8 @@ namespace TableLib
                                     reader.Read();
                                     for (int w = 0; w < sheets[i].Width; w++)
                                     {
-                                        // Tries string first, then double. A cell that is neither
-                                        // ends the scan of this row.
+                                        // Tries string first, then double. Any other value, such as
+                                        // a date, is kept as text, and an empty cell stays null.
                                         try
                                         {
                                             sheets[i][h, w] = reader.GetString(w);
@@ -79,14 +79,7 @@ namespace TableLib
                                             }
                                             catch (InvalidCastException)
                                             {
-                                                // The first failing cell trims Width to w. After
-                                                // Width has shrunk, a later failure trims Height to
-                                                // h. With 5 columns and a failure at column 3, Width
-                                                // becomes 3. The setters ignore 0, so a failure at
-                                                // column or row 0 leaves the size unchanged.
-                                                if (sheets[i].Width != reader.FieldCount) sheets[i].Height = h;
-                                                else sheets[i].Width = w;
-                                                break;
+                                                if (!reader.IsDBNull(w)) sheets[i][h, w] = reader.GetValue(w).ToString();
                                             }
                                         }
                                     }
@@ -113,16 +106,16 @@ namespace TableLib
                     // Empty header cells are renamed "null" plus the column index, and the name is
                     // written back into the sheet.
                     if (sheet[0, i] == null) sheet[0, i] = "null" + i;
-                    // A column is FLOAT only if row 1 parses as a double, otherwise STRING. Two
-                    // columns give ", [A] FLOAT, [B] STRING" before the leading comma is cut.
-                    drawer += $@", [{sheet[0, i] ?? ("null" + i)}] " + (sheet.Height > 1 && Double.TryParse(sheet[1, i], out double m) ? "FLOAT" : "STRING");
+                    // A column is FLOAT only if every data row parses as a double, otherwise STRING.
+                    // Two columns give ", [A] FLOAT, [B] STRING" before the leading comma is cut.
+                    drawer += $@", [{sheet[0, i] ?? ("null" + i)}] " + (sheet.Height > 1 && Enumerable.Range(1, sheet.Height - 1).All(h => Double.TryParse(sheet[h, i], out double m)) ? "FLOAT" : "STRING");
                 }
                 drawer = $@"({drawer.Substring(1)})";
                 int errorCode = 0;
                 OleDbCommand command;
                 string initialSheetname = sheet.Sheetname;
-                // Any OleDbException retries CREATE TABLE as name_1, name_2 and so on, renaming
-                // the sheet each time. The loop ends only on success.
+                // A taken name (error 3010, table already exists) retries CREATE TABLE as name_1,
+                // name_2 and so on, renaming the sheet each time. Any other failure is thrown.
                 do
                 {
                     try
@@ -132,14 +125,14 @@ namespace TableLib
                         command.ExecuteNonQuery();
                         errorCode = 0;
                     }
-                    catch (OleDbException)
+                    catch (OleDbException e) when (e.Errors.Count > 0 && e.Errors[0].SQLState == "3010")
                     {
                         errorCode++;
                         sheet.Sheetname = initialSheetname + '_' + errorCode;
                     }
                 } while (errorCode != 0);
                 // The same column list without types becomes the INSERT column list.
-                drawer = drawer.Replace("STRING", "").Replace("FLOAT", "");
+                drawer = drawer.Replace("] STRING", "]").Replace("] FLOAT", "]");
                 for (int i = 1; i < sheet.Height; i++)
                 {
                     string values = "";
