@@ -20,14 +20,13 @@ namespace StatLib
             int sum1 = 0, sum2 = 0, sum3 = 0;
             foreach (double q in input)
             {
-                double dq = (double)q;
                 // Bounds are strict, so a value exactly one, two or three deviations from the mean
                 // is not counted in that band.
-                if (dq < mean + denominator && dq > mean - denominator)
+                if (q < mean + denominator && q > mean - denominator)
                     sum1++;
-                if (dq < mean + 2 * denominator && dq > mean - 2 * denominator)
+                if (q < mean + 2 * denominator && q > mean - 2 * denominator)
                     sum2++;
-                if (dq < mean + 3 * denominator && dq > mean - 3 * denominator)
+                if (q < mean + 3 * denominator && q > mean - 3 * denominator)
                     sum3++;
             }
 

@@ -61,7 +61,7 @@ namespace TableLib
         }
         public IEnumerator GetEnumerator()
         {
-            return (IEnumerator)this;
+            return this;
         }
 
     }
