@@ -94,14 +94,14 @@ namespace TableLib
             using (OleDbConnection connection = new OleDbConnection(connectionString))
             {
                 connection.Open();
-                string drawer = "";
+                string columns = "";
                 for (int i = 0; i < sheet.Width; i++)
                 {
                     // Empty headers are named "null" plus the index only in the SQL; the sheet is
                     // not changed. The type is FLOAT if every data row parses as a double.
-                    drawer += $@", [{sheet[0, i] ?? ("null" + i)}] " + (sheet.Height > 1 && Enumerable.Range(1, sheet.Height - 1).All(h => Double.TryParse(sheet[h, i], out double m)) ? "FLOAT" : "STRING");
+                    columns += $@", [{sheet[0, i] ?? ("null" + i)}] " + (sheet.Height > 1 && Enumerable.Range(1, sheet.Height - 1).All(h => Double.TryParse(sheet[h, i], out double m)) ? "FLOAT" : "STRING");
                 }
-                drawer = $@"({drawer.Substring(1)})";
+                columns = $@"({columns.Substring(1)})";
                 int errorCode = 0;
                 OleDbCommand command;
                 string initialSheetname = sheet.Sheetname;
@@ -111,7 +111,7 @@ namespace TableLib
                 {
                     try
                     {
-                        command = new OleDbCommand($@"CREATE TABLE [{sheet.Sheetname.Replace("$", "")}] " + drawer, connection);
+                        command = new OleDbCommand($@"CREATE TABLE [{sheet.Sheetname.Replace("$", "")}] " + columns, connection);
                         command.ExecuteNonQuery();
                         errorCode = 0;
                     }
@@ -122,7 +122,7 @@ namespace TableLib
                     }
                 } while (errorCode != 0);
                 // The column list without types is reused for INSERT.
-                drawer = drawer.Replace("] STRING", "]").Replace("] FLOAT", "]");
+                columns = columns.Replace("] STRING", "]").Replace("] FLOAT", "]");
                 for (int i = 1; i < sheet.Height; i++)
                 {
                     string values = "";
@@ -134,7 +134,7 @@ namespace TableLib
                         command.Parameters.AddWithValue("p" + k, sheet[i, k] ?? "");
                     }
                     values = $@"({values.Substring(1)})";
-                    command.CommandText = $@"INSERT INTO [{sheet.Sheetname.Replace("$", "")}] " + drawer + " Values " + values;
+                    command.CommandText = $@"INSERT INTO [{sheet.Sheetname.Replace("$", "")}] " + columns + " Values " + values;
                     command.ExecuteNonQuery();
                 }
 

@@ -100,7 +100,7 @@ namespace TableLib
             using (OleDbConnection connection = new OleDbConnection(connectionString))
             {
                 connection.Open();
-                string drawer = "";
+                string columns = "";
                 for (int i = 0; i < sheet.Width; i++)
                 {
                     // Empty header cells are renamed "null" plus the column index, and the name is
@@ -108,9 +108,9 @@ namespace TableLib
                     if (sheet[0, i] == null) sheet[0, i] = "null" + i;
                     // A column is FLOAT only if every data row parses as a double, otherwise STRING.
                     // Two columns give ", [A] FLOAT, [B] STRING" before the leading comma is cut.
-                    drawer += $@", [{sheet[0, i] ?? ("null" + i)}] " + (sheet.Height > 1 && Enumerable.Range(1, sheet.Height - 1).All(h => Double.TryParse(sheet[h, i], out double m)) ? "FLOAT" : "STRING");
+                    columns += $@", [{sheet[0, i] ?? ("null" + i)}] " + (sheet.Height > 1 && Enumerable.Range(1, sheet.Height - 1).All(h => Double.TryParse(sheet[h, i], out double m)) ? "FLOAT" : "STRING");
                 }
-                drawer = $@"({drawer.Substring(1)})";
+                columns = $@"({columns.Substring(1)})";
                 int errorCode = 0;
                 OleDbCommand command;
                 string initialSheetname = sheet.Sheetname;
@@ -121,7 +121,7 @@ namespace TableLib
                     try
                     {
                         // '$' is stripped because names read from the schema end with it.
-                        command = new OleDbCommand($@"CREATE TABLE [{sheet.Sheetname.Replace("$", "")}] " + drawer, connection);
+                        command = new OleDbCommand($@"CREATE TABLE [{sheet.Sheetname.Replace("$", "")}] " + columns, connection);
                         command.ExecuteNonQuery();
                         errorCode = 0;
                     }
@@ -132,7 +132,7 @@ namespace TableLib
                     }
                 } while (errorCode != 0);
                 // The same column list without types becomes the INSERT column list.
-                drawer = drawer.Replace("] STRING", "]").Replace("] FLOAT", "]");
+                columns = columns.Replace("] STRING", "]").Replace("] FLOAT", "]");
                 for (int i = 1; i < sheet.Height; i++)
                 {
                     string values = "";
@@ -145,7 +145,7 @@ namespace TableLib
                         command.Parameters.AddWithValue("p" + k, sheet[i, k] ?? "");
                     }
                     values = $@"({values.Substring(1)})";
-                    command.CommandText = $@"INSERT INTO [{sheet.Sheetname.Replace("$", "")}] " + drawer + " Values " + values;
+                    command.CommandText = $@"INSERT INTO [{sheet.Sheetname.Replace("$", "")}] " + columns + " Values " + values;
                     command.ExecuteNonQuery();
                 }
 
