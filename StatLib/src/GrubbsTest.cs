@@ -130,21 +130,21 @@ namespace StatLib
         {
             // The sorted copy shrinks as outliers are removed, while the unsorted copy keeps
             // original positions for reporting indexes.
-            List<double> array = new List<double>(input);
+            List<double> sorted = new List<double>(input);
             List<double> original = new List<double>(input);
 
-            array.Sort();
+            sorted.Sort();
             TestResult test;
-            List<TestResult> arr = new List<TestResult>();
+            List<TestResult> results = new List<TestResult>();
             do
             {
-                test = SingleTest(array, original, alpha, direction);
-                arr.Add(test);
+                test = SingleTest(sorted, original, alpha, direction);
+                results.Add(test);
                 if (test.Found)
                 {
                     // List.Remove deletes only one occurrence, so equal values are tested again on
                     // later passes.
-                    array.Remove(test.Value);
+                    sorted.Remove(test.Value);
                     // Marking the reported slot with NaN makes later IndexOf calls skip it for
                     // repeated values.
                     original[test.Index] = double.NaN;
@@ -154,14 +154,14 @@ namespace StatLib
 
             // A failed normality check discards all outlier results and returns one entry with
             // Normal set to false.
-            if (checkNormality && !NormalityTest.Check(array))
+            if (checkNormality && !NormalityTest.Check(sorted))
             {
                 return new List<TestResult>()
                 {
                     new TestResult(false, false)
                 };
             }
-            return arr;
+            return results;
         }
     }
 }
